@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
+using System.Globalization;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -10,6 +12,12 @@ namespace cppControlLib1
 		private Button button1;
 
 		private Container components;
+
+		private string hotelAddress;
+
+		private string beginTime;
+
+		private string endTime;
 
 		public cppControlLib1Control()
 		{
@@ -123,6 +131,80 @@ namespace cppControlLib1
 		public uint GetBaudrate()
 		{
 			return Module1.Baudrate;
+		}
+
+		public void SetHotelAddress(string address)
+		{
+			hotelAddress = address;
+		}
+
+		public void SetDateTimeMode2(string begin, string end)
+		{
+			beginTime = begin;
+			endTime = end;
+		}
+
+		public string DecryptCard()
+		{
+			return WriteCard(new byte[Module1.CardSize]);
+		}
+
+		public string EncryptCard()
+		{
+			byte[] card = new byte[Module1.CardSize];
+			PutNumber(card, 4, Convert.ToInt32(hotelAddress), 2);
+			return WriteCard(card);
+		}
+
+		public string CommonKeyCard(string cardNo, int addressRange, string door, string room, string floor, string building, int openMode, string password, int cipherMode, int cipherLevel, bool powerLimit, string powerTime)
+		{
+			byte[] card = new byte[Module1.CardSize];
+			card[0] = 1;
+			PutNumber(card, 1, Convert.ToInt32(cardNo), 3);
+			PutNumber(card, 4, Convert.ToInt32(hotelAddress), 2);
+			card[6] = Convert.ToByte(building);
+			card[7] = Convert.ToByte(floor);
+			card[8] = Convert.ToByte(room);
+			PutNumber(card, 9, int.Parse(password, NumberStyles.HexNumber), 3);
+			card[12] = (byte)((openMode << 5) | (cipherMode << 2) | cipherLevel);
+			card[13] = Convert.ToByte(door);
+			string[] begin = beginTime.Split('-', ' ', ':');
+			string[] end = endTime.Split('-', ' ', ':');
+			for (int i = 0; i < 6; i++)
+			{
+				card[14 + i] = Convert.ToByte(begin[i]);
+				card[20 + i] = Convert.ToByte(end[i]);
+			}
+			card[26] = (byte)addressRange;
+			card[27] = (byte)(powerLimit ? Convert.ToByte(powerTime) : 0);
+			return WriteCard(card);
+		}
+
+		public string GetCardNo(ArrayList cardData)
+		{
+			byte[] card = new byte[Module1.CardSize];
+			int result = Module1.ReadCard(card);
+			if (result != 0)
+			{
+				return "E10" + result;
+			}
+			cardData.AddRange(card);
+			return ((card[1] << 16) | (card[2] << 8) | card[3]).ToString();
+		}
+
+		private static string WriteCard(byte[] card)
+		{
+			int result = Module1.WriteCard(card);
+			return (result == 0) ? "I100" : ("E10" + result);
+		}
+
+		private static void PutNumber(byte[] card, int index, int value, int length)
+		{
+			for (int i = length - 1; i >= 0; i--)
+			{
+				card[index + i] = (byte)value;
+				value >>= 8;
+			}
 		}
 
 		protected override void Dispose(bool disposing)
