@@ -133,6 +133,115 @@ namespace cppControlLib1
 			DisplayGeneralTimeMode(Message);
 		}
 
+		private unsafe void CardInfo()
+		{
+			byte[] card = new byte[Module1.CardSize];
+			switch (Module1.ReadCard(card))
+			{
+				case 1:
+					this.CardMessage.Items.Add("COM" + Module1.ComNumber + " portunda kart kodlayıcı cevap vermiyor");
+					return;
+				case 2:
+					this.CardMessage.Items.Add("Kart kodlayıcı üzerinde kart yok");
+					return;
+			}
+			fixed (byte* Message = card)
+			{
+				if (card[0] == 1)
+				{
+					DisplayGeneralCard(Message);
+				}
+				else if (card[0] == 2)
+				{
+					DisplayOperateCard(Message);
+				}
+				else
+				{
+					this.CardMessage.Items.Add("Boş kart");
+				}
+			}
+		}
+
+		private unsafe void DisplayCardNumber(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart No : " + ((*(Message + 1) << 16) | (*(Message + 2) << 8) | *(Message + 3)));
+		}
+
+		private unsafe void DisplayCheckAddr(byte* Message)
+		{
+			this.CardMessage.Items.Add("Otel : " + ((*(Message + 4) << 8) | *(Message + 5)));
+			this.CardMessage.Items.Add(string.Format("Bina : {0}  Kat : {1}  Oda : {2}  Kapı : {3}", *(Message + 6), *(Message + 7), *(Message + 8), *(Message + 13)));
+		}
+
+		private unsafe void DisplayCheckCipher(byte* cipher, byte mode, byte level)
+		{
+			this.CardMessage.Items.Add(string.Format("Şifre : {0:X2}{1:X2}{2:X2}  Şifre modu : {3}  Şifre seviyesi : {4}", *cipher, *(cipher + 1), *(cipher + 2), mode, level));
+		}
+
+		private void DisplayOpenMode(byte mode)
+		{
+			this.CardMessage.Items.Add("Açma modu : " + mode);
+		}
+
+		private unsafe void DisplayGeneralTimeMode(byte* Message)
+		{
+			this.CardMessage.Items.Add("Başlangıç : " + TimeText(Message + 14));
+			this.CardMessage.Items.Add("Bitiş : " + TimeText(Message + 20));
+		}
+
+		private unsafe string TimeText(byte* time)
+		{
+			return string.Format("{2:00}.{1:00}.20{0:00} {3:00}:{4:00}:{5:00}", *time, *(time + 1), *(time + 2), *(time + 3), *(time + 4), *(time + 5));
+		}
+
+		private unsafe void DisplayCipherCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Şifre kartı");
+			DisplayCheckCipher(Message + 9, (byte)((uint)(*(Message + 12) & 0xC) >> 2), (byte)(*(Message + 12) & 3));
+		}
+
+		private unsafe void DisplayParameterCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Parametre kartı");
+			DisplayCheckAddr(Message);
+		}
+
+		private unsafe void DisplayAddGroupCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Grup ekleme kartı");
+			DisplayCheckAddr(Message);
+		}
+
+		private unsafe void DisplayDelGroupCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Grup silme kartı");
+			DisplayCheckAddr(Message);
+		}
+
+		private unsafe void DisplayClearCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Kayıt silme kartı");
+			DisplayCheckAddr(Message);
+		}
+
+		private unsafe void DisplayClockCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Saat kartı");
+			this.CardMessage.Items.Add("Saat : " + TimeText(Message + 14));
+		}
+
+		private unsafe void DisplayTerminateCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : İptal kartı");
+			DisplayGeneralTimeMode(Message);
+		}
+
+		private unsafe void DisplayMotherCard(byte* Message)
+		{
+			this.CardMessage.Items.Add("Kart türü : Ana kart");
+			DisplayCheckAddr(Message);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
