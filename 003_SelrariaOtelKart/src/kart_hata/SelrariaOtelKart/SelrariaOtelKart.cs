@@ -21,7 +21,8 @@ namespace KartIslemleri
         {
             //Kart Ekleme
             ////1.Madde Server Ayarlarýný yapýyor.
-            SqlDb.Server = server;
+            Util.Server = server;
+            qt = new Queries(true);
             ////2.Madde Hotel Tablosundan Otelin Adres Bilgisini çekiyor.
             HotelAdress = qt.getHotelAddress();
             ////3.Gelen Oda Bilgilerini Tablodan Çekiyor.
@@ -106,7 +107,8 @@ namespace KartIslemleri
         {
             //Kart Ekleme
             ////1.Madde Server Ayarlarýný yapýyor.
-            SqlDb.Server = server;
+            Util.Server = server;
+            qt = new Queries(true);
             ////2.Madde Hotel Tablosundan Otelin Adres Bilgisini çekiyor.
             HotelAdress = qt.getHotelAddress();
             ////3.Gelen Oda Bilgilerini Tablodan Çekiyor.
@@ -203,7 +205,7 @@ namespace KartIslemleri
         public string KartOku(int comPort, string server)
         {
             //kart Okuma
-            SqlDb.Server = server;
+            Util.Server = server;
             int encoderPort = comPort;
             if (encoderPort != 0)
             {
