@@ -156,6 +156,8 @@ namespace cppControlLib1
 			return WriteCard(card);
 		}
 
+		// Kart: 0 tür (1 misafir, 2 işlem kartı), 1-3 kart no, 4-5 otel adresi, 6 bina, 7 kat, 8 oda, 9-11 şifre, 12 açma modu/şifre modu/şifre seviyesi,
+		// 13 kapı, 14-19 başlangıç ve 20-25 bitiş (yy MM dd HH mm ss), 26 adres aralığı, 27 enerji süresi
 		public string CommonKeyCard(string cardNo, int addressRange, string door, string room, string floor, string building, int openMode, string password, int cipherMode, int cipherLevel, bool powerLimit, string powerTime)
 		{
 			byte[] card = new byte[Module1.CardSize];
