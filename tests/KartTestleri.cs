@@ -160,7 +160,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InsertUpdateUtil_GeriAlinanIslemIzBirakmaz()
+        public void InsertUpdateUtil_OnaylananIslemKalirGeriAlinanIzBirakmaz()
         {
             Util.Server = Sunucu;
             InsertUpdateUtil kayit = new InsertUpdateUtil(false);
@@ -170,6 +170,23 @@ namespace Tests
             kayit.RollbackTransaction();
             kayit.CloseConnection();
             Assert.Equal(0, new Queries(false).getCardInfo(77).Rows.Count);
+
+            kayit.TableName = "cardinfo";
+            kayit.Columns.Add("customername", "Veli");
+            kayit.OpenConnection();
+            kayit.BeginTransaction();
+            kayit.PrimaryValue = kayit.AddNew();
+            kayit.ExecuteCommand("update cardinfo set kind = 'Kart'");
+            kayit.CommitTransaction();
+            Assert.Equal("Kart", new Queries(false).getCardInfo(kayit.PrimaryValue).Rows[0]["kind"]);
+
+            SqlDb db = new SqlDb(false);
+            db.OpenConnection();
+            db.BeginTransaction();
+            db.ExecuteNoneQuery("delete from cardinfo");
+            Assert.Equal(0, db.ExecuteDataTable("select cardno from cardinfo").Rows.Count);
+            db.CommitTransaction();
+            Assert.Equal(0, new Queries(false).getCardInfo(kayit.PrimaryValue).Rows.Count);
         }
 
         [Fact]

@@ -64,7 +64,8 @@ namespace KartIslemleri
                 Parameters.Add(item, new SqlParameter("@" + item, Columns[item]));
             }
             Id = db.InsertRecord(TableName, Parameters);
-            CloseConnection();
+            if (db.currentTransaction == null)
+                CloseConnection();
             return Id;
         }
         public bool Update()
@@ -77,7 +78,8 @@ namespace KartIslemleri
                 Parameters.Add(item, new SqlParameter("@" + item, Columns[item]));
             }
             retval = db.UpdateRecord(TableName, Parameters, PrimaryKey, PrimaryValue);
-            CloseConnection();
+            if (db.currentTransaction == null)
+                CloseConnection();
             return retval;
         }
         public void Delete()

@@ -88,7 +88,8 @@ namespace KartIslemleri
                 cmd.Transaction = currentTransaction;
             int retval = cmd.ExecuteNonQuery();
             cmd.Dispose();
-            CloseConnection();
+            if (currentTransaction == null)
+                CloseConnection();
             return retval;
         }
 
@@ -271,11 +272,14 @@ namespace KartIslemleri
             list.Locale = CultureInfo.CurrentCulture;
             OpenConnection();
             SqlCommand sc = new SqlCommand(commandText, this.connection);
+            if (currentTransaction != null)
+                sc.Transaction = currentTransaction;
             SqlDataAdapter da = new SqlDataAdapter(sc);
             da.Fill(list);
             da.Dispose();
             sc.Dispose();
-            CloseConnection();
+            if (currentTransaction == null)
+                CloseConnection();
             return list;
         }
 
@@ -289,6 +293,8 @@ namespace KartIslemleri
             {
                 sc.Parameters.Add(param);
             }
+            if (currentTransaction != null)
+                sc.Transaction = currentTransaction;
 
             SqlDataAdapter da = new SqlDataAdapter(sc);
             da.Fill(list);
