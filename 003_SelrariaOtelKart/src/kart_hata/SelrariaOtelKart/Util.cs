@@ -163,7 +163,6 @@ namespace KartIslemleri
                     MemoryStream msImage = new MemoryStream(_img, true);
                     msImage.Write(_img, 0, _img.Length);
                     Bitmap _image = new Bitmap(msImage);
-                    msImage.Close();
                     return _image;
                 }
                 else
