@@ -4,8 +4,8 @@
 # on COM${ENCODER_COM:-3} with the card in ${ENCODER_CARD:-data/kart.bin}.
 cd "$(dirname "$0")"
 if ! (echo > /dev/tcp/127.0.0.1/1433) 2> /dev/null; then
-    python3 stubs/tds_server.py data 003_SelrariaOtelKart/sql &
+    python3 stubs/tds_server.py data KartIslemleri/sql &
     until (echo > /dev/tcp/127.0.0.1/1433) 2> /dev/null; do sleep 0.2; done
 fi
 export ENCODER_COM=${ENCODER_COM:-3} ENCODER_CARD=${ENCODER_CARD:-$PWD/data/kart.bin}
-xvfb-run -a mono 001_IxdaRex/src/Kart_Islemleri/IxdaRex/bin/Debug/net48/IxdaRex.exe "$@"
+xvfb-run -a mono IxdaRex/bin/Debug/net48/IxdaRex.exe "$@"
