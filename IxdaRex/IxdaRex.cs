@@ -17,14 +17,13 @@ namespace IxdaRex
 
             SelrariaOtelKart KartIslem = new SelrariaOtelKart();
 
-            string Parametreler = "";
-            Parametreler = args[0].ToString() + " " + args[1].ToString() + " " + args[2].ToString(); 
+            string Parametreler = args[0] + " " + args[1] + " " + args[2];
 
             string[] arrParam = Parametreler.Split('-');
 
             if (arrParam[0] == "1")
             {
-                bool isKartEkle = KartIslem.KartYap(Convert.ToInt32(arrParam[1].ToString()), arrParam[2].ToString(), arrParam[3].ToString(), arrParam[4].ToString(), "Kart", Convert.ToDateTime(arrParam[5].ToString()), Convert.ToDateTime( arrParam[6].ToString()));
+                bool isKartEkle = KartIslem.KartYap(Convert.ToInt32(arrParam[1]), arrParam[2], arrParam[3], arrParam[4], "Kart", Convert.ToDateTime(arrParam[5]), Convert.ToDateTime( arrParam[6]));
                 if(isKartEkle == true)
                     MessageBox.Show("Kart başarıyla yapıldı");
                 else
@@ -33,7 +32,7 @@ namespace IxdaRex
             }
             else if (arrParam[0] == "2")
             {
-                bool isKartEkle = KartIslem.KartEkYap(Convert.ToInt32(arrParam[1].ToString()), arrParam[2].ToString(), arrParam[3].ToString(), arrParam[4].ToString(), "Ek Kart", Convert.ToDateTime(arrParam[5].ToString()), Convert.ToDateTime( arrParam[6].ToString()));
+                bool isKartEkle = KartIslem.KartEkYap(Convert.ToInt32(arrParam[1]), arrParam[2], arrParam[3], arrParam[4], "Ek Kart", Convert.ToDateTime(arrParam[5]), Convert.ToDateTime( arrParam[6]));
                 if(isKartEkle == true)
                     MessageBox.Show("Ek Kart başarıyla yapıldı");
                 else
@@ -42,7 +41,7 @@ namespace IxdaRex
             }
             else if (arrParam[0] == "3")
             {
-                string KartBilgileri = KartIslem.KartOku(Convert.ToInt32(arrParam[1].ToString()), arrParam[2].ToString());
+                string KartBilgileri = KartIslem.KartOku(Convert.ToInt32(arrParam[1]), arrParam[2]);
                 if (KartBilgileri != "")
                     MessageBox.Show("Kart Bilgileri : " + KartBilgileri);
                 else
