@@ -35,10 +35,9 @@ namespace cppControlLib1
 
 		private void DisposeComponents()
 		{
-			Container container = components;
-			if (container != null)
+			if (components != null)
 			{
-				((IDisposable)container).Dispose();
+				components.Dispose();
 			}
 		}
 
@@ -92,7 +91,7 @@ namespace cppControlLib1
 		private unsafe void DisplayOperateCard(byte* Message)
 		{
 			DisplayCardNumber(Message);
-			switch (*(Message + 12) >> 4)
+			switch (Message[12] >> 4)
 			{
 				case 2:
 					DisplayCipherCard(Message);
@@ -127,9 +126,9 @@ namespace cppControlLib1
 		{
 			DisplayCardNumber(Message);
 			DisplayCheckAddr(Message);
-			byte b = *(Message + 12);
-			DisplayCheckCipher(Message + 9, (byte)((uint)(b & 0xC) >> 2), (byte)(b & 3));
-			DisplayOpenMode((byte)(*(Message + 12) >> 5));
+			byte b = Message[12];
+			DisplayCheckCipher(Message + 9, (byte)((b & 0xC) >> 2), (byte)(b & 3));
+			DisplayOpenMode((byte)(Message[12] >> 5));
 			DisplayGeneralTimeMode(Message);
 		}
 
@@ -164,18 +163,18 @@ namespace cppControlLib1
 
 		private unsafe void DisplayCardNumber(byte* Message)
 		{
-			this.CardMessage.Items.Add("Kart No : " + ((*(Message + 1) << 16) | (*(Message + 2) << 8) | *(Message + 3)));
+			this.CardMessage.Items.Add("Kart No : " + ((Message[1] << 16) | (Message[2] << 8) | Message[3]));
 		}
 
 		private unsafe void DisplayCheckAddr(byte* Message)
 		{
-			this.CardMessage.Items.Add("Otel : " + ((*(Message + 4) << 8) | *(Message + 5)));
-			this.CardMessage.Items.Add(string.Format("Bina : {0}  Kat : {1}  Oda : {2}  Kapı : {3}", *(Message + 6), *(Message + 7), *(Message + 8), *(Message + 13)));
+			this.CardMessage.Items.Add("Otel : " + ((Message[4] << 8) | Message[5]));
+			this.CardMessage.Items.Add(string.Format("Bina : {0}  Kat : {1}  Oda : {2}  Kapı : {3}", Message[6], Message[7], Message[8], Message[13]));
 		}
 
 		private unsafe void DisplayCheckCipher(byte* cipher, byte mode, byte level)
 		{
-			this.CardMessage.Items.Add(string.Format("Şifre : {0:X2}{1:X2}{2:X2}  Şifre modu : {3}  Şifre seviyesi : {4}", *cipher, *(cipher + 1), *(cipher + 2), mode, level));
+			this.CardMessage.Items.Add(string.Format("Şifre : {0:X2}{1:X2}{2:X2}  Şifre modu : {3}  Şifre seviyesi : {4}", cipher[0], cipher[1], cipher[2], mode, level));
 		}
 
 		private void DisplayOpenMode(byte mode)
@@ -191,13 +190,13 @@ namespace cppControlLib1
 
 		private unsafe string TimeText(byte* time)
 		{
-			return string.Format("{2:00}.{1:00}.20{0:00} {3:00}:{4:00}:{5:00}", *time, *(time + 1), *(time + 2), *(time + 3), *(time + 4), *(time + 5));
+			return string.Format("{2:00}.{1:00}.20{0:00} {3:00}:{4:00}:{5:00}", time[0], time[1], time[2], time[3], time[4], time[5]);
 		}
 
 		private unsafe void DisplayCipherCard(byte* Message)
 		{
 			this.CardMessage.Items.Add("Kart türü : Şifre kartı");
-			DisplayCheckCipher(Message + 9, (byte)((uint)(*(Message + 12) & 0xC) >> 2), (byte)(*(Message + 12) & 3));
+			DisplayCheckCipher(Message + 9, (byte)((Message[12] & 0xC) >> 2), (byte)(Message[12] & 3));
 		}
 
 		private unsafe void DisplayParameterCard(byte* Message)

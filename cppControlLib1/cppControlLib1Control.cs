@@ -38,10 +38,9 @@ namespace cppControlLib1
 
 		private void DisposeComponents()
 		{
-			Container container = components;
-			if (container != null)
+			if (components != null)
 			{
-				((IDisposable)container).Dispose();
+				components.Dispose();
 			}
 		}
 
@@ -55,8 +54,7 @@ namespace cppControlLib1
 			this.button1.TabIndex = 0;
 			this.button1.Text = "button1";
 			this.button1.UseVisualStyleBackColor = true;
-			EventHandler value = new EventHandler(button1_Click);
-			this.button1.Click += value;
+			this.button1.Click += new EventHandler(button1_Click);
 			base.AutoScaleDimensions = new SizeF(6f, 13f);
 			base.AutoScaleMode = AutoScaleMode.Font;
 			base.Controls.Add(this.button1);
