@@ -20,7 +20,7 @@ namespace KartIslemleri
         public bool KartYap(int comPort, string server, string OdaNo, string MisafirAd, string KartTipi, DateTime GelisTarihi, DateTime CikisTarihi)
         {
             //Kart Ekleme
-            ////1.Madde Server Ayarlarýný yapýyor.
+            ////1.Madde Server Ayarlarını yapıyor.
             Util.Server = server;
             qt = new Queries(true);
             ////2.Madde Hotel Tablosundan Otelin Adres Bilgisini çekiyor.
@@ -32,17 +32,17 @@ namespace KartIslemleri
             string floorValue = roomInfo.Rows[0]["fno"].ToString();
             string buildingValue = roomInfo.Rows[0]["bno"].ToString();
             int roomPassword = int.Parse(roomInfo.Rows[0]["rmm"].ToString(), System.Globalization.NumberStyles.HexNumber);
-            ////4.Yeni Oda Password Bilgisini Otomatik olarak oluþturuyor.
+            ////4.Yeni Oda Password Bilgisini Otomatik olarak oluşturuyor.
             string NewRoomCipher = generateNewPassword(roomPassword);
-            ////5.En Son Kart Bilgisini Alýyor. Tablodan Çekiyor.
+            ////5.En Son Kart Bilgisini Alıyor. Tablodan Çekiyor.
             string kartNumarasi = Convert.ToString(qt.getMaxCardNoInt() + 1);
 
-            ////4.Madde Yeni Kart Bilgilerini Oluþturuyor.
+            ////4.Madde Yeni Kart Bilgilerini Oluşturuyor.
             bool result = MakeKey(kartNumarasi, 0, "0", floorValue, roomvalue, buildingValue, 1, NewRoomCipher, 2, 3, false, "15", HotelAdress, comPort, GelisTarihi, CikisTarihi);
             if (result)
             {
 
-                ////5.Madde Oda Bilgisenin kart Numarasýný kart Tablosuna Setler
+                ////5.Madde Oda Bilgisenin kart Numarasını kart Tablosuna Setler
                 try
                 {
                     string mySql = "insert into cardinfo (cardno,kind,customername,btime,etime,rooms,password) values (" 
@@ -95,7 +95,7 @@ namespace KartIslemleri
                 cpp.SetHotelAddress(hoteladres);
                 cpp.SetDateTimeMode2(GelisTarihi.AddHours(-1).ToString("yy-MM-dd HH:mm:ss"),  CikisTarihi.ToString("yy-MM-dd HH:mm:ss"));
                 string str = cpp.CommonKeyCard(kartNo, 0, "0", room, floor, building, 1, password,  2, 3, false, "15");
-                return (str == "I100") ? true : false;
+                return str == "I100";
             }
             catch
             {
@@ -106,7 +106,7 @@ namespace KartIslemleri
         public bool KartEkYap(int comPort, string server, string OdaNo, string MisafirAd, string KartTipi, DateTime GelisTarihi, DateTime CikisTarihi)
         {
             //Kart Ekleme
-            ////1.Madde Server Ayarlarýný yapýyor.
+            ////1.Madde Server Ayarlarını yapıyor.
             Util.Server = server;
             qt = new Queries(true);
             ////2.Madde Hotel Tablosundan Otelin Adres Bilgisini çekiyor.
@@ -118,15 +118,14 @@ namespace KartIslemleri
             string floorValue = roomInfo.Rows[0]["fno"].ToString();
             string buildingValue = roomInfo.Rows[0]["bno"].ToString();
             string oldPass = roomInfo.Rows[0]["rmm"].ToString();
-            ////4.Son Kart Bilgilerini Otomatik olarak oluþturuyor.
+            ////4.Son Kart Bilgilerini Otomatik olarak oluşturuyor.
             string kartNumarasi = Convert.ToString(qt.getMaxCardNoInt() + 1);
             cpp.SetDateTimeMode2(GelisTarihi.AddHours(-1).ToString("yy-MM-dd HH:mm:ss"), CikisTarihi.ToString("yy-MM-dd HH:mm:ss"));
-            string newCardNumber = Convert.ToString(new Queries(true).getMaxCardNoInt() + 1);
-            ////5.Madde yeni Kart Bilgisini Oluþturuyor.
+            ////5.Madde yeni Kart Bilgisini Oluşturuyor.
             bool result = MakePlusKey(kartNumarasi, 0, "0", floorValue, roomvalue, buildingValue, 1, oldPass, 2, 3, false, "15", HotelAdress, comPort, GelisTarihi, CikisTarihi);
             if (result)
             {
-                ////6.Madde Oda Bilgisenin kart Numarasýný kart Tablosuna Setler
+                ////6.Madde Oda Bilgisenin kart Numarasını kart Tablosuna Setler
                 try
                 {
                     string mySql = "insert into cardinfo (cardno,kind,customername,btime,etime,rooms,password) values (" 
@@ -173,7 +172,7 @@ namespace KartIslemleri
                 cpp.SetHotelAddress(hoteladres);
                 cpp.SetDateTimeMode2(GelisTarihi.AddHours(-1).ToString("yy-MM-dd HH:mm:ss"), CikisTarihi.ToString("yy-MM-dd HH:mm:ss"));
                 string str = cpp.CommonKeyCard(kartNo, 0, "0", room, floor, building, 1, password, 2, 3, false, "15");
-                return (str == "I100") ? true : false;
+                return str == "I100";
             }
             catch
             {
@@ -206,21 +205,20 @@ namespace KartIslemleri
         {
             //kart Okuma
             Util.Server = server;
-            int encoderPort = comPort;
-            if (encoderPort != 0)
+            if (comPort != 0)
             {
-                ArrayList result = new ArrayList();
+                ArrayList cardData = new ArrayList();
                 try
                 {
                     cpp.SetBaudrate(57600);
-                    cpp.SetComPort(encoderPort);
-                    int result1 = Convert.ToInt32(cpp.GetCardNo(result));
-                    DataTable dt = new Queries(false).getCardInfo(result1);
+                    cpp.SetComPort(comPort);
+                    int cardNo = Convert.ToInt32(cpp.GetCardNo(cardData));
+                    DataTable dt = new Queries(false).getCardInfo(cardNo);
                     if (dt.Rows.Count > 0)
                     {
                         DataRow dr = dt.Rows[0];
                         return dr["rooms"].ToString() + "|" + dr["kind"].ToString() + "|" + dr["customername"].ToString() + 
-                            "|" + dr["btime"].ToString() + "|" + dr["etime"].ToString() + "|" + result1.ToString();
+                            "|" + dr["btime"].ToString() + "|" + dr["etime"].ToString() + "|" + cardNo.ToString();
                     }
                     else
                         return "";
