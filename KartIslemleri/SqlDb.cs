@@ -161,7 +161,7 @@ namespace KartIslemleri
             sc.Dispose();
             return newId;
         }
-        public bool UpdateRecord(string TableName, Dictionary<string, SqlParameter> parameters, string primaryKeyField, int privaryKeyValue)
+        public bool UpdateRecord(string TableName, Dictionary<string, SqlParameter> parameters, string primaryKeyField, int primaryKeyValue)
         {
             int saved = -1;
             SqlCommand sc = new SqlCommand();
@@ -173,7 +173,7 @@ namespace KartIslemleri
                 sc.Parameters.Add(parameters[key]);
             }
             SQL = SQL.Substring(0, SQL.Length - 1);
-            SQL = SQL + " Where " + primaryKeyField + " = " + privaryKeyValue;
+            SQL = SQL + " Where " + primaryKeyField + " = " + primaryKeyValue;
             OpenConnection();
             sc.CommandText = SQL;
             sc.Connection = connection;
@@ -254,13 +254,13 @@ namespace KartIslemleri
         private string ReadConfig()
         {
             NameValueCollection appSettings = (NameValueCollection)ConfigurationManager.GetSection("databases");
-            string sabi = "";
+            string value = "";
             for (int i = 0; i < appSettings.Keys.Count; i++)
             {
                 string Key = appSettings.Keys[i];
-                sabi = appSettings.GetValues(Key)[0];
+                value = appSettings.GetValues(Key)[0];
             }
-            return sabi;
+            return value;
         }
 
         #endregion

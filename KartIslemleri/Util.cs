@@ -91,7 +91,7 @@ namespace KartIslemleri
             if (o.ToString() == "") return defaultValue;
             try
             {
-                return (float)(float)Convert.ToDecimal(o);
+                return (float)Convert.ToDecimal(o);
             }
             catch
             {
