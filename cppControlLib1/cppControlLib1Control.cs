@@ -83,7 +83,7 @@ namespace cppControlLib1
 
 		public unsafe string ClearRecordsAll(int chipNo)
 		{
-			int num = chipNo;
+			int chip = chipNo;
 			if (Module1.InitCOM(Module1.ComNumber) != 0)
 			{
 				return "HATA";
@@ -91,16 +91,16 @@ namespace cppControlLib1
 			switch (chipNo)
 			{
 				case 0:
-					num = 4;
+					chip = 4;
 					break;
 				case 1:
-					num = 5;
+					chip = 5;
 					break;
 				case 2:
-					num = 6;
+					chip = 6;
 					break;
 			}
-			if (Module1.ClearRecords(num) == 0)
+			if (Module1.ClearRecords(chip) == 0)
 			{
 				return "OK";
 			}
